@@ -1,7 +1,6 @@
 namespace DalveNex.SharePoint.WebParts {
     using System.Runtime.InteropServices;
     using Microsoft.SharePoint.WebPartPages.Communication;
-    using Microsoft.SharePoint.Utilities;
 
     /// <summary>
     /// Provider interface for scalar values.

@@ -7,9 +7,7 @@ using System.Web;
 using ICSharpCode.SharpZipLib.Zip.Compression;
 
 using Microsoft.SharePoint;
-using Microsoft.SharePoint.Utilities;
 using Microsoft.SharePoint.WebPartPages;
-using Microsoft.SharePoint.Administration;
 using Microsoft.SharePoint.WebControls;
 
 namespace DalveNex.SharePoint.WebParts 
