@@ -388,7 +388,7 @@ namespace DalveNex.SharePoint.WebParts
 			// below.
 			this.EnsureChildControls();  //call our rendering code first so we have access to public props.
 
-			if (interfaceName == "CellConsumerInterface_WPQ_")
+			if (interfaceName.StartsWith("CellConsumer_SWF"))
 			{
 				CellConsumerInitEventArgs initEventArgs = new CellConsumerInitEventArgs();
 				initEventArgs.FieldName = CellConsumerName;
@@ -396,7 +396,7 @@ namespace DalveNex.SharePoint.WebParts
 				return(initEventArgs);
 			}
 
-			if (interfaceName == "CellProviderInterface_WPQ_")
+			if (interfaceName.StartsWith("CellProvider_SWF"))
 			{
 				CellProviderInitEventArgs initEventArgs = new CellProviderInitEventArgs();
 				initEventArgs.FieldName = CellProviderName;
