@@ -30,6 +30,7 @@ namespace DalveNex.SharePoint.WebParts.Example
 			public Container ProviderPart;
 			public InterfaceRegistration Provider;
 			public CellProviderInterface HostCell = new CellProviderInterface();
+			public string Title;
 			public string HostData;
 		}
 
@@ -209,8 +210,8 @@ namespace DalveNex.SharePoint.WebParts.Example
 						}
 					}
 					string type = consumer.InterfaceType;
-					string title = type == "ICellConsumer" ? part.CellConsumerName : type == "IRowConsumer" ? part.RowConnectedAtServerName : part.TableConnectedAtServerName;
-					if (link.ProviderPart != null || this.settings.TryGetValue(title, out link.HostData))
+					link.Title = type == "ICellConsumer" ? part.CellConsumerName : type == "IRowConsumer" ? part.RowConnectedAtServerName : part.TableConnectedAtServerName;
+					if (link.ProviderPart != null || this.settings.TryGetValue(link.Title, out link.HostData))
 					{
 						links.Add(link);
 					}
@@ -225,7 +226,10 @@ namespace DalveNex.SharePoint.WebParts.Example
 			{
 				string hostInterface = link.Consumer.InterfaceType.Substring(1).Replace("Consumer", "Provider") + "_SWF_host_WPQ_";
 				link.Part.PartCommunicationConnect(link.Consumer.InterfaceName, null, hostInterface, ConnectionRunAt.Server);
-				Join(link.HostCell, link.Consumer.InterfaceObject);
+				if (link.Consumer.InterfaceType == "ICellConsumer")
+				{
+					Join(link.HostCell, link.Consumer.InterfaceObject);
+				}
 			}
 			foreach (Link link in links.FindAll(l => l.ProviderPart != null))
 			{
@@ -315,7 +319,7 @@ namespace DalveNex.SharePoint.WebParts.Example
 				return;
 			}
 
-			DataTable table = Table(link.Part.XmlParams, type == "IRowConsumer" ? "input_row" : "input_set", type == "IRowConsumer" ? link.Part.RowConnectedAtServerName : link.Part.TableConnectedAtServerName, type == "IRowConsumer" ? new string[] { link.HostData } : link.HostData.Split(';'));
+			DataTable table = Table(link.Part.XmlParams, type == "IRowConsumer" ? "input_row" : "input_set", link.Title, type == "IRowConsumer" ? new string[] { link.HostData } : link.HostData.Split(';'));
 			if (type == "IRowConsumer")
 			{
 				IRowConsumer consumer = (IRowConsumer)link.Consumer.InterfaceObject;
