@@ -218,13 +218,12 @@ namespace DalveNex.SharePoint.WebParts.Example
 				}
 			}
 
-			// The host's connections first: a part keeps the movie named by the interface it was
-			// connected to last, and the host's names no movie of the page. PartCommunicationConnect
-			// reads that name from the interface name, so the host's is named in the parts' form.
-			// The host's cell provider is joined; rows and lists it hands to the consumer itself.
+			// The host's connections first. The host's interface names have no "SWF_", so a part
+			// keeps the movie it has. The host's cell provider is joined; rows and lists it hands to
+			// the consumer itself.
 			foreach (Link link in links.FindAll(l => l.ProviderPart == null))
 			{
-				string hostInterface = link.Consumer.InterfaceType.Substring(1).Replace("Consumer", "Provider") + "_SWF_host_WPQ_";
+				string hostInterface = link.Consumer.InterfaceType.Substring(1).Replace("Consumer", "Provider") + "_host_WPQ_";
 				link.Part.PartCommunicationConnect(link.Consumer.InterfaceName, null, hostInterface, ConnectionRunAt.Server);
 				if (link.Consumer.InterfaceType == "ICellConsumer")
 				{

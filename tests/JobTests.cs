@@ -50,6 +50,14 @@ namespace DalveNex.SharePoint.WebParts.Tests
 			Assert.Equal("200px", part.Height);
 			part.SwfSrcPath = "/a.swf";
 			Assert.Contains("HEIGHT=\"200px\"", Host.Render(part));
+
+			// A width in other units keeps the height; a width past Int16 still sets it.
+			part.Width = "50%";
+			part.GetToolParts();
+			Assert.Equal("200px", part.Height);
+			part.Width = "60000px";
+			part.GetToolParts();
+			Assert.Equal("36000px", part.Height);
 		}
 
 		[Fact]
@@ -93,15 +101,15 @@ namespace DalveNex.SharePoint.WebParts.Tests
 			Tool tool = Host.OpenPane(part);
 			Host.ChooseMovie(tool, Host.Document("apply.swf", Movies.Make("CWS", 400, 300, Host.Component)));
 			tool.Controls.OfType<TextBox>().ElementAt(1).Text = "500";
-			tool.Controls.OfType<TextBox>().ElementAt(2).Text = "Revenue";
+			tool.Controls.OfType<TextBox>().ElementAt(2).Text = "R&D <Q1>";
 			tool.Controls.OfType<CheckBox>().Single().Checked = false;
 			tool.Controls.OfType<Calendar>().Single().SelectedDate = new DateTime(2026, 3, 1);
 			tool.Controls.OfType<DropDownList>().Single().SelectedValue = "W";
 			tool.ApplyChanges();
 
 			Assert.Equal("500", part.Width);
-			Assert.StartsWith("title=" + Data("Revenue") + "&target=" + Data("120") + "&legend=" + Data("0") + "&start=" + Data("46082") + "&region=" + Data("W") + "&", part.XlfParams);
-			Assert.Contains("<default_value>Revenue</default_value>", part.XmlParams);
+			Assert.StartsWith("title=" + Data("R&amp;D &lt;Q1&gt;") + "&target=" + Data("120") + "&legend=" + Data("0") + "&start=" + Data("46082") + "&region=" + Data("W") + "&", part.XlfParams);
+			Assert.Contains("<default_value>R&amp;D &lt;Q1&gt;</default_value>", part.XmlParams);
 			Assert.Contains("<default_value>46082</default_value>", part.XmlParams);
 			Assert.Contains("<default_value>2</default_value>", part.XmlParams);
 		}
@@ -121,8 +129,7 @@ namespace DalveNex.SharePoint.WebParts.Tests
 			// Registering again is refused by the host, and the error takes the part's place.
 			part.EnsureInterfaces();
 			string html = Host.Render(part);
-			Assert.StartsWith("The interface ListProvider_SWF_g1_WPQ_ is registered already.", html);
-			Assert.DoesNotContain("<OBJECT", html);
+			Assert.Equal("The interface ListProvider_SWF_g1_WPQ_ is registered already.", html);
 		}
 
 		[Fact]
@@ -132,6 +139,8 @@ namespace DalveNex.SharePoint.WebParts.Tests
 			Container provider = Host.Part("g2");
 			consumer.EnsureInterfaces();
 			provider.EnsureInterfaces();
+			// A provider of another kind, whose interface name names no movie.
+			consumer.PartCommunicationConnect("CellConsumer_SWF_g1_WPQ_", null, "CellProviderInterface_WPQ_", ConnectionRunAt.Server);
 			Host.Connect(provider, consumer, "Cell", ConnectionRunAt.Server);
 			consumer.PartCommunicationInit();
 			Host.CellProvider(provider).FireCellReady("42");

@@ -2,6 +2,8 @@ using System;
 using System.Collections;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using System.Web;
 using System.Web.UI.WebControls;
@@ -37,10 +39,10 @@ namespace DalveNex.SharePoint.WebParts.Tests
 		[Fact]
 		public void ListDefaultIsAnItemIndex()
 		{
-			FlashVars.ListBox list = new FlashVars.ListBox(Property("<value name=\"A\">a</value><value name=\"B\">b</value><value name=\"C\">c</value><default_value>2.0</default_value>"));
-			Assert.Equal("c", list.DropDown.SelectedValue);
-			Assert.Equal("r=" + JobTests.Data("c"), list.Serialize());
-			Assert.EndsWith("<value name=\"C\">c</value><default_value>2</default_value></property>", list.Serialize2());
+			FlashVars.ListBox list = new FlashVars.ListBox(Property("<value name=\"A\">a</value><value name=\"B\">b</value><value name=\"C &amp; &quot;D&quot;\">c&lt;d</value><default_value>2.0</default_value>"));
+			Assert.Equal("c<d", list.DropDown.SelectedValue);
+			Assert.Equal("r=" + JobTests.Data("c&lt;d"), list.Serialize());
+			Assert.EndsWith("<value name=\"C &amp; &quot;D&quot;\">c&lt;d</value><default_value>2</default_value></property>", list.Serialize2());
 
 			Assert.StartsWith("ListBox could not be created", Assert.Throws<Exception>(() => new FlashVars.ListBox(Property("<value>a</value><default_value>0</default_value>"))).Message);
 		}
@@ -90,12 +92,12 @@ namespace DalveNex.SharePoint.WebParts.Tests
 			Assert.Equal(settings + "&&&&&&", vars.FlashVarsSerialize());
 
 			FlashVars.CellConsumer cell = new FlashVars.CellConsumer();
-			cell.Value = "42";
+			cell.Value = "4&2";
 			vars.SetCellConsumer(cell);
-			vars.SetRowConnectedAtServer(JobTests.Table("Jan,17").Rows[0]);
-			vars.SetTableConnectedAtServer(JobTests.Table("Jan,17", "Feb,23"));
-			string row = "<row><column>Jan</column><column>17</column></row>";
-			Assert.Equal(settings + "&selected=" + JobTests.Data("42") + "&&month=" + HttpUtility.UrlEncode("<data>" + row + "</data>") + "&&sales=" + HttpUtility.UrlEncode("<data>" + row + "<row><column>Feb</column><column>23</column></row></data>") + "&", vars.FlashVarsSerialize());
+			vars.SetRowConnectedAtServer(JobTests.Table("<Jan>,17").Rows[0]);
+			vars.SetTableConnectedAtServer(JobTests.Table("<Jan>,17", "Feb,23"));
+			string row = "<row><column>&lt;Jan&gt;</column><column>17</column></row>";
+			Assert.Equal(settings + "&selected=" + JobTests.Data("4&amp;2") + "&&month=" + HttpUtility.UrlEncode("<data>" + row + "</data>") + "&&sales=" + HttpUtility.UrlEncode("<data>" + row + "<row><column>Feb</column><column>23</column></row></data>") + "&", vars.FlashVarsSerialize());
 		}
 
 		[Fact]
@@ -124,7 +126,8 @@ namespace DalveNex.SharePoint.WebParts.Tests
 			SwfMetadataReader plain = new SwfMetadataReader();
 			string file = Path.Combine(Host.Site, "plain.swf");
 			File.WriteAllBytes(file, Movies.Make("FWS", 640, 480, "<component/>"));
-			Assert.True(plain.Open(request, new Uri(file).AbsoluteUri));
+			Assert.Throws<ArgumentException>(() => plain.Open(request, new Uri(file).AbsoluteUri));
+			Assert.True(plain.Open(request, Serve(File.ReadAllBytes(file))));
 			Assert.Equal("<component/>", plain.metadata);
 			Assert.Equal("0.75", plain.aspectratio);
 
@@ -138,6 +141,7 @@ namespace DalveNex.SharePoint.WebParts.Tests
 			Assert.Null(bare.metadata);
 
 			Assert.False(new SwfMetadataReader().Open(request, Host.Document("note.txt", Encoding.ASCII.GetBytes("not a movie"))));
+			Assert.False(new SwfMetadataReader().Open(request, Host.Document("logo.gif", Encoding.ASCII.GetBytes("GIF89a" + new string('x', 40)))));
 		}
 
 		[Fact]
@@ -168,8 +172,30 @@ namespace DalveNex.SharePoint.WebParts.Tests
 			Host.ChooseMovie(tool, Host.Document("other.swf", Movies.Make("FWS", 100, 100, null)));
 			Assert.Equal(movie, part.SwfSrcPath);
 			Assert.Equal("0.75", part.AspectRatio);
-			Assert.Equal("", part.Connections);
+			Assert.Equal("g1,g2", part.Connections);
 			Assert.Contains("You must first remove any web part connections before switching visualizations.", Host.Render(tool.ParentToolPane));
+		}
+
+		/// <summary>
+		/// Serves the bytes once from a web server on this machine and gives their URL.
+		/// </summary>
+		private static string Serve(byte[] bytes)
+		{
+			TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+			free.Start();
+			string url = "http://" + IPAddress.Loopback + ":" + ((IPEndPoint)free.LocalEndpoint).Port + "/";
+			free.Stop();
+			HttpListener server = new HttpListener();
+			server.Prefixes.Add(url);
+			server.Start();
+			server.BeginGetContext(result =>
+			{
+				HttpListenerResponse response = server.EndGetContext(result).Response;
+				response.OutputStream.Write(bytes, 0, bytes.Length);
+				response.Close();
+				server.Close();
+			}, null);
+			return url + "plain.swf";
 		}
 
 		private static System.Xml.XmlNode Property(string values)

@@ -273,27 +273,27 @@ namespace DalveNex.SharePoint.WebParts
 			{
 				// This keeps everything from "SWF_" on and then drops "_WPQ_". For example,
 				// "CellConsumer_SWF_g1_WPQ_" gives "SWF_g1", which is the other part's object
-				// name. The connected interface name must contain "SWF_", or Substring gets -1 and
-				// throws.
-				_connectedSWFID = connectedInterfaceName.Substring(connectedInterfaceName.IndexOf("SWF_"));
+				// name. A connected interface name without "SWF_" (a part of another kind) leaves
+				// the object name as it was.
+				if (connectedInterfaceName.IndexOf("SWF_") > -1) _connectedSWFID = connectedInterfaceName.Substring(connectedInterfaceName.IndexOf("SWF_"));
 				_connectedSWFID=_connectedSWFID.Replace("_WPQ_","");
 				_connectedOverCellProvider = true;
 			}
 			else if (interfaceName.StartsWith("RowProvider_SWF"))
 			{
-				_connectedSWFID = connectedInterfaceName.Substring(connectedInterfaceName.IndexOf("SWF_"));
+				if (connectedInterfaceName.IndexOf("SWF_") > -1) _connectedSWFID = connectedInterfaceName.Substring(connectedInterfaceName.IndexOf("SWF_"));
 				_connectedSWFID=_connectedSWFID.Replace("_WPQ_","");
 				_connectedOverRowProvider = true;
 			}
 			else if (interfaceName.StartsWith("ListProvider_SWF"))
 			{
-				_connectedSWFID = connectedInterfaceName.Substring(connectedInterfaceName.IndexOf("SWF_"));
+				if (connectedInterfaceName.IndexOf("SWF_") > -1) _connectedSWFID = connectedInterfaceName.Substring(connectedInterfaceName.IndexOf("SWF_"));
 				_connectedSWFID=_connectedSWFID.Replace("_WPQ_","");
 				_connectedOverListProvider = true;
 			}
 			else if (interfaceName.StartsWith("CellConsumer_SWF"))
 			{
-				_connectedSWFID = connectedInterfaceName.Substring(connectedInterfaceName.IndexOf("SWF_"));
+				if (connectedInterfaceName.IndexOf("SWF_") > -1) _connectedSWFID = connectedInterfaceName.Substring(connectedInterfaceName.IndexOf("SWF_"));
 				_connectedSWFID=_connectedSWFID.Replace("_WPQ_","");
 				_connectedOverCellConsumer = true;
 			}
@@ -425,7 +425,7 @@ namespace DalveNex.SharePoint.WebParts
 			}
 			catch(Exception ex)
 			{
-				flash = ex.Message;
+				flash = HttpUtility.HtmlEncode(ex.Message);
 			}
 
 			return flash;
@@ -454,11 +454,14 @@ namespace DalveNex.SharePoint.WebParts
 			}			
 			string multiplier = Width.Replace("px","");
 			// The height is derived from the width and the stored ratio. For example, Width
-			// "300px" with ratio 0.75 gives 225, so Height is "225px". The width must be plain
-			// pixels, because only "px" is removed before the Int16 parse. Values above 32767
-			// overflow Int16 and throw.
-			int returnHeight = Convert.ToInt16(Math.Round((Convert.ToInt16(multiplier) * swfAspectRatio)));
-			Height= returnHeight.ToString() + "px";
+			// "300px" with ratio 0.75 gives 225, so Height is "225px". Only a width in plain
+			// pixels sets it; a width in other units, such as "50%", leaves Height as it is.
+			int pixels;
+			if (Int32.TryParse(multiplier, out pixels))
+			{
+				int returnHeight = Convert.ToInt32(Math.Round((pixels * swfAspectRatio)));
+				Height= returnHeight.ToString() + "px";
+			}
 
 			return toolparts;
 		}
@@ -487,6 +490,7 @@ namespace DalveNex.SharePoint.WebParts
 
         protected override void OnPreRender(EventArgs e)
         {
+            base.OnPreRender(e);
             ToolPart[] toolparts = GetToolParts();
 			Tool tool = (Tool)toolparts[2];
         }
@@ -513,7 +517,7 @@ namespace DalveNex.SharePoint.WebParts
 				//if an error occurred during init, we can't even render the control properly so just dump out the error text
 				if (_errorText.Length > 0)
 				{
-                    output.Write(_errorText);
+                    output.Write(HttpUtility.HtmlEncode(_errorText));
 					return;
 				}
 
@@ -569,9 +573,9 @@ namespace DalveNex.SharePoint.WebParts
                         
 			catch (Exception ex)
 			{ 
-				// Render failures are written into the page as the message and stack trace instead
-				// of being thrown.
-				output.Write(ex.Message + "...." + ex.StackTrace);
+				// Render failures are written into the page as the encoded message instead of being
+				// thrown.
+				output.Write(HttpUtility.HtmlEncode(ex.Message));
 			}
 		}		
 
@@ -634,7 +638,7 @@ namespace DalveNex.SharePoint.WebParts
 		}
 		private void HandleException(Exception ex)
 		{
-			_errorText = ex.Message + ": " + ex.StackTrace;
+			_errorText = ex.Message;
 		}
 
 		/// <summary>

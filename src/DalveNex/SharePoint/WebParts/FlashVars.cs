@@ -5,6 +5,7 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Xml;
 using System.Data;
+using System.Security;
 using ICSharpCode.SharpZipLib.Zip;
 
 
@@ -33,10 +34,10 @@ namespace DalveNex.SharePoint.WebParts
 			public string Serialize()
 			{
 				string retVal = "<property>";
-										retVal = retVal + "<id>" + this.ID + "</id>";   
-										retVal = retVal + "<title>" + this.Label + "</title>";
+										retVal = retVal + "<id>" + SecurityElement.Escape(this.ID) + "</id>";   
+										retVal = retVal + "<title>" + SecurityElement.Escape(this.Label) + "</title>";
 										retVal = retVal + "<type>" + this.Type + "</type>";
-										retVal = retVal + "<default_value>" + this.Value + "</default_value>";
+										retVal = retVal + "<default_value>" + SecurityElement.Escape(this.Value) + "</default_value>";
 				retVal = retVal + "</property>";
 				return retVal;
 			}
@@ -140,8 +141,8 @@ namespace DalveNex.SharePoint.WebParts
 				}
 
 				string retVal = "<property>";
-										retVal = retVal + "<id>" + this.ID + "</id>";   
-										retVal = retVal + "<title>" + this.Label + "</title>";
+										retVal = retVal + "<id>" + SecurityElement.Escape(this.ID) + "</id>";   
+										retVal = retVal + "<title>" + SecurityElement.Escape(this.Label) + "</title>";
 										retVal = retVal + "<type>" + this.Type + "</type>";
 										retVal = retVal + "<default_value>" + jdate.ToString() + "</default_value>";
 				retVal = retVal + "</property>";
@@ -160,8 +161,8 @@ namespace DalveNex.SharePoint.WebParts
 			public string Serialize()
 			{
 				string retVal = "<port>";
-										retVal = retVal + "<id>" + this.ID + "</id>";   
-										retVal = retVal + "<title>" + this.Label + "</title>";
+										retVal = retVal + "<id>" + SecurityElement.Escape(this.ID) + "</id>";   
+										retVal = retVal + "<title>" + SecurityElement.Escape(this.Label) + "</title>";
 										retVal = retVal + "<type>" + this.Type + "</type>";
 				retVal = retVal + this.Fields;       
 				retVal = retVal + "</port>";
@@ -189,8 +190,8 @@ namespace DalveNex.SharePoint.WebParts
 			public string Serialize()
 			{
 				string retVal = "<port>";
-										retVal = retVal + "<id>" + this.ID + "</id>";   
-										retVal = retVal + "<title>" + this.Label + "</title>";
+										retVal = retVal + "<id>" + SecurityElement.Escape(this.ID) + "</id>";   
+										retVal = retVal + "<title>" + SecurityElement.Escape(this.Label) + "</title>";
 										retVal = retVal + "<type>" + this.Type + "</type>";
 				retVal = retVal + this.Fields;       
 				retVal = retVal + "</port>";
@@ -250,7 +251,7 @@ namespace DalveNex.SharePoint.WebParts
 			{
 				string retVal = "<data>";
 								retVal = retVal + "<row>";
-										retVal = retVal + "<column>" + this.DropDown.SelectedValue + "</column>";
+										retVal = retVal + "<column>" + SecurityElement.Escape(this.DropDown.SelectedValue) + "</column>";
 								retVal = retVal + "</row>";
 				retVal = retVal + "</data>";
 				retVal = System.Web.HttpUtility.UrlEncode(this.ID) + "=" + System.Web.HttpUtility.UrlEncode(retVal);
@@ -264,13 +265,13 @@ namespace DalveNex.SharePoint.WebParts
 			public string Serialize2()
 			{
 				string retVal = "<property>";
-										retVal = retVal + "<id>" + this.ID + "</id>";   
-										retVal = retVal + "<title>" + this.Label + "</title>";
+										retVal = retVal + "<id>" + SecurityElement.Escape(this.ID) + "</id>";   
+										retVal = retVal + "<title>" + SecurityElement.Escape(this.Label) + "</title>";
 										retVal = retVal + "<type>" + this.Type + "</type>";
 
 				foreach(ListItem li in this.DropDown.Items)
 				{
-											retVal = retVal + "<value name=\"" + li.Text + "\">" + li.Value + "</value>";
+											retVal = retVal + "<value name=\"" + SecurityElement.Escape(li.Text) + "\">" + SecurityElement.Escape(li.Value) + "</value>";
 				}
 
 				// The current selection becomes the stored default, not the default that was
@@ -314,7 +315,7 @@ namespace DalveNex.SharePoint.WebParts
 					retVal = retVal + "<row>";
 					for (int x = 0; x < dt.Columns.Count; x += 1)
 					{
-						retVal = retVal + "<column>" + dr[x].ToString() + "</column>";
+						retVal = retVal + "<column>" + SecurityElement.Escape(dr[x].ToString()) + "</column>";
 					}
 					retVal = retVal + "</row>";
 				}
@@ -329,8 +330,8 @@ namespace DalveNex.SharePoint.WebParts
 			public string Serialize2(System.Data.DataTable Table)
 			{
 				string retVal = "<port>";
-										retVal = retVal + "<id>" + this.ID + "</id>";   
-										retVal = retVal + "<title>" + this.Label + "</title>";
+										retVal = retVal + "<id>" + SecurityElement.Escape(this.ID) + "</id>";   
+										retVal = retVal + "<title>" + SecurityElement.Escape(this.Label) + "</title>";
 										retVal = retVal + "<type>" + this.Type + "</type>";
 				retVal = retVal + this.Fields;       
 				retVal = retVal + "</port>";
@@ -373,7 +374,7 @@ namespace DalveNex.SharePoint.WebParts
 								retVal = retVal + "<row>";
 				for (int x = 0; x < dr.ItemArray.GetLength(0); x += 1)
 				{
-										retVal = retVal + "<column>" + dr[x].ToString()  + "</column>";
+										retVal = retVal + "<column>" + SecurityElement.Escape(dr[x].ToString())  + "</column>";
 				}
 								retVal = retVal + "</row>";
 				retVal = retVal + "</data>";
@@ -390,8 +391,8 @@ namespace DalveNex.SharePoint.WebParts
 			public string Serialize2(System.Data.DataRow Row)
 			{
 				string retVal = "<port>";
-										retVal = retVal + "<id>" + this.ID + "</id>";   
-										retVal = retVal + "<title>" + this.Label + "</title>";
+										retVal = retVal + "<id>" + SecurityElement.Escape(this.ID) + "</id>";   
+										retVal = retVal + "<title>" + SecurityElement.Escape(this.Label) + "</title>";
 										retVal = retVal + "<type>" + this.Type + "</type>";
 				retVal = retVal + this.Fields;       
 				retVal = retVal + "</port>";
@@ -550,7 +551,7 @@ namespace DalveNex.SharePoint.WebParts
 						{
 							cbp.Checked				= true;
 						}
-						cb.ID					= cb.ID;
+						cbp.ID					= cb.ID;
 
 						control = new Label();
 
@@ -740,7 +741,7 @@ namespace DalveNex.SharePoint.WebParts
 					case "DalveNex.SharePoint.WebParts.FlashVars+NumberCell":
 					case "DalveNex.SharePoint.WebParts.FlashVars+CheckBoxCell":
 						TextCell tc = (TextCell)value;
-						response = response + System.Web.HttpUtility.UrlEncode(tc.ID) + "=" + System.Web.HttpUtility.UrlEncode("<data><row><column>" + tc.Value + "</column></row></data>");
+						response = response + System.Web.HttpUtility.UrlEncode(tc.ID) + "=" + System.Web.HttpUtility.UrlEncode("<data><row><column>" + SecurityElement.Escape(tc.Value) + "</column></row></data>");
 						break;
 					
 					case "DalveNex.SharePoint.WebParts.FlashVars+DateCell":
@@ -756,7 +757,7 @@ namespace DalveNex.SharePoint.WebParts
 					case "DalveNex.SharePoint.WebParts.FlashVars+CellConsumer":
 						CellConsumer cc = (CellConsumer)value;
 						if (this._CellConsumer != null) 
-							response = response + System.Web.HttpUtility.UrlEncode(cc.ID) + "=" + System.Web.HttpUtility.UrlEncode("<data><row><column>" + this._CellConsumer.Value + "</column></row></data>");
+							response = response + System.Web.HttpUtility.UrlEncode(cc.ID) + "=" + System.Web.HttpUtility.UrlEncode("<data><row><column>" + SecurityElement.Escape(this._CellConsumer.Value) + "</column></row></data>");
 						break;
 
 					case "DalveNex.SharePoint.WebParts.FlashVars+RowConnectedAtServer":
@@ -792,7 +793,7 @@ namespace DalveNex.SharePoint.WebParts
 		public string XmlSerialize()
 		{
 			string response = "<component>";
-			response += "<start_filename>" + this.swfFileName + "</start_filename>";
+			response += "<start_filename>" + SecurityElement.Escape(this.swfFileName) + "</start_filename>";
 			response += "<sizex>" + this.sizex + "</sizex>";
 			response += "<sizey>" + this.sizey + "</sizey>";
 			foreach (object value in this.FlashVarCollection)

@@ -38,11 +38,23 @@ namespace DalveNex.SharePoint.WebParts
             } 
             else 
             {
+                // Outside the site only web addresses are read, so a local file URI is refused.
+                string scheme = new Uri(url).Scheme;
+                if (scheme != Uri.UriSchemeHttp && scheme != Uri.UriSchemeHttps)
+                {
+                    throw new ArgumentException("Only http and https addresses can be read outside the site: " + url);
+                }
                 WebRequest req = WebRequest.Create(url);
                 WebResponse resp = req.GetResponse();
-                Stream stream = resp.GetResponseStream();
-                res = ParseStream(stream);
-                resp.Close();
+                try
+                {
+                    Stream stream = resp.GetResponseStream();
+                    res = ParseStream(stream);
+                }
+                finally
+                {
+                    resp.Close();
+                }
             }
                 
             return res;
@@ -54,9 +66,9 @@ namespace DalveNex.SharePoint.WebParts
             BinaryReader reader = new BinaryReader(str);
 
             byte s = reader.ReadByte();
-            //skip header
-            reader.ReadByte();
-            reader.ReadByte();
+            //a movie starts with "FWS" (plain) or "CWS" (compressed); anything else is not one
+            if ((s != 0x46 && s != 0x43) || reader.ReadByte() != 0x57 || reader.ReadByte() != 0x53) return false;
+            //skip version
             reader.ReadByte();
             //length = file length in bytes - 8
             int length = reader.ReadInt32() - 8;

@@ -202,17 +202,16 @@ namespace DalveNex.SharePoint.WebParts
 					SwfMetadataReader swfObj = new SwfMetadataReader();
 					if (swfObj.Open(Context, txtUrl.Text))
 					{
-						if(wp.Connections != "")
-						{
-							wp.Connections = "";
-						}
-
 						//don't allow changing .swf if web part is connected
 						if(wp.CellProviderIsConnected == "true")
 						{
-							// Thrown after Connections has already been cleared, so that field is
-							// emptied even when the switch is refused.
+							// Thrown before Connections is cleared, so a refused switch keeps them.
 							throw new Exception("You must first remove any web part connections before switching visualizations.");
+						}
+
+						if(wp.Connections != "")
+						{
+							wp.Connections = "";
 						}
 
 						FlashVars fv = new FlashVars();
