@@ -30,8 +30,8 @@ namespace DalveNex.SharePoint.WebParts.Tests
 			{
 				FlashVars.DateCell date = new FlashVars.DateCell(serial);
 				date.ID = "d";
-				Assert.Equal("d=" + JobTests.Data(serial), date.Serialize());
-				Assert.Contains("<default_value>" + serial + "</default_value>", date.Serialize2());
+				Assert.Equal("d=" + JobTests.Data(serial), date.FlashVarsSerialize());
+				Assert.Contains("<default_value>" + serial + "</default_value>", date.XmlSerialize());
 			}
 			Assert.StartsWith("Calendar could not be created", Assert.Throws<Exception>(() => new FlashVars.DateCell("soon")).Message);
 		}
@@ -41,8 +41,8 @@ namespace DalveNex.SharePoint.WebParts.Tests
 		{
 			FlashVars.ListBox list = new FlashVars.ListBox(Property("<value name=\"A\">a</value><value name=\"B\">b</value><value name=\"C &amp; &quot;D&quot;\">c&lt;d</value><default_value>2.0</default_value>"));
 			Assert.Equal("c<d", list.DropDown.SelectedValue);
-			Assert.Equal("r=" + JobTests.Data("c&lt;d"), list.Serialize());
-			Assert.EndsWith("<value name=\"C &amp; &quot;D&quot;\">c&lt;d</value><default_value>2</default_value></property>", list.Serialize2());
+			Assert.Equal("r=" + JobTests.Data("c&lt;d"), list.FlashVarsSerialize());
+			Assert.EndsWith("<value name=\"C &amp; &quot;D&quot;\">c&lt;d</value><default_value>2</default_value></property>", list.XmlSerialize());
 
 			Assert.StartsWith("ListBox could not be created", Assert.Throws<Exception>(() => new FlashVars.ListBox(Property("<value>a</value><default_value>0</default_value>"))).Message);
 		}

@@ -31,7 +31,7 @@ namespace DalveNex.SharePoint.WebParts
 			{
 			}
 
-			public string Serialize()
+			public string XmlSerialize()
 			{
 				string retVal = "<property>";
 										retVal = retVal + "<id>" + SecurityElement.Escape(this.ID) + "</id>";   
@@ -99,7 +99,7 @@ namespace DalveNex.SharePoint.WebParts
 			/// accepts for that date. The result is one URL-encoded id=value pair for the Flash
 			/// variable string.
 			/// </summary>
-			public string Serialize()
+			public string FlashVarsSerialize()
 			{
 				string retVal = "<data>";
 				////Excel Dates Start on the 1/1/1900, and have buggy time calculation
@@ -125,10 +125,10 @@ namespace DalveNex.SharePoint.WebParts
 			}
          
 			/// <summary>
-			/// This uses the same day-to-serial conversion as Serialize, but it writes the value as
-			/// a property element so that XmlDeserialize can read it back into a DateCell.
+			/// This uses the same day-to-serial conversion as FlashVarsSerialize, but it writes the
+			/// value as a property element so that XmlDeserialize can read it back into a DateCell.
 			/// </summary>
-			public string Serialize2()
+			public string XmlSerialize()
 			{
 				System.DateTime dt_start = new System.DateTime(1900,1,1);
 				TimeSpan ts = this.Calendar.SelectedDate - dt_start;
@@ -158,7 +158,7 @@ namespace DalveNex.SharePoint.WebParts
 			public string	Fields;
 			public string  Type = "input";
 
-			public string Serialize()
+			public string XmlSerialize()
 			{
 				string retVal = "<port>";
 										retVal = retVal + "<id>" + SecurityElement.Escape(this.ID) + "</id>";   
@@ -187,7 +187,7 @@ namespace DalveNex.SharePoint.WebParts
 			public string	Fields;
 			public string  Type = "output";
 
-			public string Serialize()
+			public string XmlSerialize()
 			{
 				string retVal = "<port>";
 										retVal = retVal + "<id>" + SecurityElement.Escape(this.ID) + "</id>";   
@@ -247,7 +247,7 @@ namespace DalveNex.SharePoint.WebParts
 			/// <summary>
 			/// Flash receives the selected item's value, not its index.
 			/// </summary>
-			public string Serialize()
+			public string FlashVarsSerialize()
 			{
 				string retVal = "<data>";
 								retVal = retVal + "<row>";
@@ -262,7 +262,7 @@ namespace DalveNex.SharePoint.WebParts
 			/// This writes the selected index back as default_value, so the index round-trips
 			/// through the constructor.
 			/// </summary>
-			public string Serialize2()
+			public string XmlSerialize()
 			{
 				string retVal = "<property>";
 										retVal = retVal + "<id>" + SecurityElement.Escape(this.ID) + "</id>";   
@@ -295,7 +295,7 @@ namespace DalveNex.SharePoint.WebParts
 			/// row element with its columns in table column order. The whole data block is
 			/// URL-encoded once it is complete.
 			/// </summary>
-			public string Serialize(DataTable Table)
+			public string FlashVarsSerialize(DataTable Table)
 			{
 				string retVal = "";
 				System.Data.DataTable dt;
@@ -327,7 +327,7 @@ namespace DalveNex.SharePoint.WebParts
 				return retVal ;
 			}
 
-			public string Serialize2(System.Data.DataTable Table)
+			public string XmlSerialize(System.Data.DataTable Table)
 			{
 				string retVal = "<port>";
 										retVal = retVal + "<id>" + SecurityElement.Escape(this.ID) + "</id>";   
@@ -352,7 +352,7 @@ namespace DalveNex.SharePoint.WebParts
 			/// A non-null argument takes precedence over the Row field. If both are null, the
 			/// method throws before any output is built.
 			/// </summary>
-			public string Serialize(System.Data.DataRow Row)
+			public string FlashVarsSerialize(System.Data.DataRow Row)
 			{
 				System.Data.DataRow dr;
 				if (Row != null)
@@ -386,9 +386,9 @@ namespace DalveNex.SharePoint.WebParts
 
 			/// <summary>
 			/// Only the port description is written here. The row data itself goes out through
-			/// Serialize.
+			/// FlashVarsSerialize.
 			/// </summary>
-			public string Serialize2(System.Data.DataRow Row)
+			public string XmlSerialize(System.Data.DataRow Row)
 			{
 				string retVal = "<port>";
 										retVal = retVal + "<id>" + SecurityElement.Escape(this.ID) + "</id>";   
@@ -704,7 +704,7 @@ namespace DalveNex.SharePoint.WebParts
 								DropDownList dl = (DropDownList)pc;
 								ListBox lb = (ListBox)this.FlashVarCollection[x];
 								// The posted drop-down replaces the stored one, so the ListBox's
-								// Serialize and Serialize2 read the user's selection.
+								// FlashVarsSerialize and XmlSerialize read the user's selection.
 								lb.DropDown = dl;
 								this.FlashVarCollection.RemoveAt(x);
 								this.FlashVarCollection.Insert(x,lb);
@@ -746,12 +746,12 @@ namespace DalveNex.SharePoint.WebParts
 					
 					case "DalveNex.SharePoint.WebParts.FlashVars+DateCell":
 						DateCell dc = (DateCell)value;
-						response = response + dc.Serialize();
+						response = response + dc.FlashVarsSerialize();
 						break;
 
 					case "DalveNex.SharePoint.WebParts.FlashVars+ListBox":
 						ListBox lb = (ListBox)value;
-						response = response + lb.Serialize();
+						response = response + lb.FlashVarsSerialize();
 						break;
 
 					case "DalveNex.SharePoint.WebParts.FlashVars+CellConsumer":
@@ -763,13 +763,13 @@ namespace DalveNex.SharePoint.WebParts
 					case "DalveNex.SharePoint.WebParts.FlashVars+RowConnectedAtServer":
 						RowConnectedAtServer rc = (RowConnectedAtServer)value;
 						if (this._rowConnectedAtServer!= null)
-							response = response + rc.Serialize(this._rowConnectedAtServer);
+							response = response + rc.FlashVarsSerialize(this._rowConnectedAtServer);
 						break;
 
 					case "DalveNex.SharePoint.WebParts.FlashVars+TableConnectedAtServer":
 						TableConnectedAtServer tca = (TableConnectedAtServer)value;
 						if (this._tableConnectedAtServer != null)
-							response = response + tca.Serialize(this._tableConnectedAtServer);
+							response = response + tca.FlashVarsSerialize(this._tableConnectedAtServer);
 						break;
 
 					case "DalveNex.SharePoint.WebParts.flashvars+notsupported":
@@ -803,17 +803,17 @@ namespace DalveNex.SharePoint.WebParts
 					case "DalveNex.SharePoint.WebParts.FlashVars+NumberCell":
 					case "DalveNex.SharePoint.WebParts.FlashVars+CheckBoxCell":
 						TextCell tc = (TextCell)value;
-						response = response + tc.Serialize();
+						response = response + tc.XmlSerialize();
 						break;
 
 					case "DalveNex.SharePoint.WebParts.FlashVars+DateCell":
 						DateCell dc = (DateCell)value;
-						response = response + dc.Serialize2();
+						response = response + dc.XmlSerialize();
 						break;
 
 					case "DalveNex.SharePoint.WebParts.FlashVars+ListBox":
 						ListBox lb = (ListBox)value;
-						response = response + lb.Serialize2();
+						response = response + lb.XmlSerialize();
 						break;
 
 					case "DalveNex.SharePoint.WebParts.FlashVars+CellConsumer":
@@ -824,12 +824,12 @@ namespace DalveNex.SharePoint.WebParts
 							// before it is written.
 							cc.Value = this._CellConsumer.Value;
 						}
-						response = response + cc.Serialize();
+						response = response + cc.XmlSerialize();
 						break;
 
 					case "DalveNex.SharePoint.WebParts.FlashVars+CellProvider":
 						CellProvider pp = (CellProvider)value;
-						response = response + pp.Serialize();
+						response = response + pp.XmlSerialize();
 						break;
 
 					case "DalveNex.SharePoint.WebParts.FlashVars+TableProvider":
@@ -844,13 +844,13 @@ namespace DalveNex.SharePoint.WebParts
 
 					case "DalveNex.SharePoint.WebParts.FlashVars+RowConnectedAtServer":
 						RowConnectedAtServer rc = (RowConnectedAtServer)value;
-						response = response + rc.Serialize2(this._rowConnectedAtServer);
+						response = response + rc.XmlSerialize(this._rowConnectedAtServer);
 
 						break;
 
 					case "DalveNex.SharePoint.WebParts.FlashVars+TableConnectedAtServer":
 						TableConnectedAtServer tca = (TableConnectedAtServer)value;
-						response = response + tca.Serialize2(this._tableConnectedAtServer);
+						response = response + tca.XmlSerialize(this._tableConnectedAtServer);
 						break;
 
 					default:
@@ -968,7 +968,7 @@ namespace DalveNex.SharePoint.WebParts
 							cc.ID = idNode.InnerText;
 							cc.Label = titleNode.InnerText;
 
-							// Field elements are kept as raw concatenated XML so that Serialize
+							// Field elements are kept as raw concatenated XML so that XmlSerialize
 							// can re-emit them unchanged inside the port.
 							XmlNodeList xnl	= x.SelectNodes("field");
 							cc.Fields = "";
