@@ -525,10 +525,10 @@ namespace DalveNex.SharePoint.WebParts
 				//this block handles the flow of data from SWF to WP via FSCommand. The final leg of the trip is via the xxxProviderInterface variables
 				if ( _connectedOverCellProvider == true || _connectedOverRowProvider == true || _connectedOverListProvider == true)
 				{
-					string v_object = "SWF_" + this.ID; 
-					string fscmd = "\n<SCRIPT LANGUAGE=\"VBScript\">\n<!--\nSub " + v_object + "_FSCommand(ByVal command, ByVal args)\n"; 
-					fscmd = fscmd + "call " + v_object + "_DoFSCommand(command, args)\nend sub\n// -->\n</SCRIPT>\n" +
-						"<SCRIPT LANGUAGE='JavaScript'>\nfunction " + v_object + "_DoFSCommand(command, args)\n{\n" +
+					string objectName = "SWF_" + this.ID; 
+					string fscmd = "\n<SCRIPT LANGUAGE=\"VBScript\">\n<!--\nSub " + objectName + "_FSCommand(ByVal command, ByVal args)\n"; 
+					fscmd = fscmd + "call " + objectName + "_DoFSCommand(command, args)\nend sub\n// -->\n</SCRIPT>\n" +
+						"<SCRIPT LANGUAGE='JavaScript'>\nfunction " + objectName + "_DoFSCommand(command, args)\n{\n" +
 						"if (command == \"SetVar\") {\n" + //NOTE: This is only valid with SetVar result as XCelsius hijacks other flash commands (for passing
 						//connections to web services over independent SWF object interface, etc.)
 						"var temp = args.substring(args.indexOf('=')+1);\n" +
@@ -541,7 +541,7 @@ namespace DalveNex.SharePoint.WebParts
 				//this block handles the flow of data from WP to SWF
 				if ( _connectedOverCellConsumer == true || _connectedOverRowConsumer == true || _connectedOverListConsumer == true)
 				{
-					string v_object = "SWF_" + this.ID;
+					string objectName = "SWF_" + this.ID;
 					string connectionName = "";
 					
 					// Only one connection name is used, picked in this order: cell, then row, then
@@ -561,9 +561,9 @@ namespace DalveNex.SharePoint.WebParts
 					}
 
 					string sendDataToFlash = "\n<SCRIPT LANGUAGE='JavaScript'>\n" +
-						"function " + v_object + "_Push(args)\n{\n" +
-						"document." + v_object + ".SetVariable(\"" + ScriptStringEncode(connectionName) + "\",args);\n"+
-						"document." + v_object + ".TCallLabel(\"/\",\"FlashVars\");\n" +
+						"function " + objectName + "_Push(args)\n{\n" +
+						"document." + objectName + ".SetVariable(\"" + ScriptStringEncode(connectionName) + "\",args);\n"+
+						"document." + objectName + ".TCallLabel(\"/\",\"FlashVars\");\n" +
 						"}\n</SCRIPT>\n";
 					output.Write(sendDataToFlash);
 				}

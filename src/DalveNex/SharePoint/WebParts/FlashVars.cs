@@ -454,16 +454,16 @@ namespace DalveNex.SharePoint.WebParts
 
 		/// <summary>
 		/// For every item, this returns four controls in a fixed order: label, empty panel, input,
-		/// divider panel. x counts every collection entry, including ports and types that produce
-		/// no control. The XwpIndex attribute therefore equals the entry's position in
+		/// ruler (the dotted divider). x counts every collection entry, including ports and types
+		/// that produce no control. The XwpIndex attribute therefore equals the entry's position in
 		/// FlashVarCollection, and ReadControls depends on that.
 		/// </summary>
 		public ArrayList GenerateControls()	
 		{
 			ArrayList retVal = new ArrayList();
-			Label control;
+			Label label;
+			Panel ruler;
 			Panel panel;
-			Panel panel2;
 			TextBox tp;
 
 			int x = 0;
@@ -486,20 +486,20 @@ namespace DalveNex.SharePoint.WebParts
             tp.Attributes.Add("style", "margin:5px;");
 						
 						tp.ID					= tc.ID;
-						control = new Label();
+						label = new Label();
 
-						control.Text= tc.Label;
+						label.Text= tc.Label;
 
 
+						ruler			= new Panel();
 						panel			= new Panel();
-						panel2			= new Panel();
-						panel.Attributes.Add("class", "UserDottedLine");
-						panel.Attributes.Add("width", "100%");
+						ruler.Attributes.Add("class", "UserDottedLine");
+						ruler.Attributes.Add("width", "100%");
 						
-						retVal.Add(control);
-						retVal.Add(panel2);
-						retVal.Add(tp);
+						retVal.Add(label);
 						retVal.Add(panel);
+						retVal.Add(tp);
+						retVal.Add(ruler);
 						
 						break;
 					case "dalvenex.sharepoint.webparts.flashvars+numbercell":
@@ -519,20 +519,20 @@ namespace DalveNex.SharePoint.WebParts
 						tp.Attributes.Add("onblur", "if(parseFloat(this.value,10)!=(this.value*1)) {alert('Please Enter a Numberic Value'); this.focus();}");
 						
 						tp.ID					= nc.ID;
-						control = new Label();
+						label = new Label();
 
-						control.Text = nc.Label;
+						label.Text = nc.Label;
 
 
+						ruler			= new Panel();
 						panel			= new Panel();
-						panel2			= new Panel();
-						panel.Attributes.Add("class", "UserDottedLine");
-						panel.Attributes.Add("width", "100%");
+						ruler.Attributes.Add("class", "UserDottedLine");
+						ruler.Attributes.Add("width", "100%");
 						
-						retVal.Add(control);
-						retVal.Add(panel2);
-						retVal.Add(tp);
+						retVal.Add(label);
 						retVal.Add(panel);
+						retVal.Add(tp);
+						retVal.Add(ruler);
 						
 						break;
 
@@ -553,20 +553,20 @@ namespace DalveNex.SharePoint.WebParts
 						}
 						cbp.ID					= cb.ID;
 
-						control = new Label();
+						label = new Label();
 
-						control.Text = cb.Label;
+						label.Text = cb.Label;
 
 
+						ruler			= new Panel();
 						panel			= new Panel();
-						panel2			= new Panel();
-						panel.Attributes.Add("class", "UserDottedLine");
-						panel.Attributes.Add("width", "100%");
+						ruler.Attributes.Add("class", "UserDottedLine");
+						ruler.Attributes.Add("width", "100%");
 						
-						retVal.Add(control);
-						retVal.Add(panel2);
-						retVal.Add(cbp);
+						retVal.Add(label);
 						retVal.Add(panel);
+						retVal.Add(cbp);
+						retVal.Add(ruler);
 						
 						break;
 
@@ -577,19 +577,19 @@ namespace DalveNex.SharePoint.WebParts
 						dc.Calendar.Attributes.Add("XwpIndex", x.ToString());
             dc.Calendar.Attributes.Add("style", "margin:5px;");
 
-						control = new Label();
-						control.Text = dc.Label;
+						label = new Label();
+						label.Text = dc.Label;
 
 
+						ruler			= new Panel();
 						panel			= new Panel();
-						panel2			= new Panel();
-						panel.Attributes.Add("class", "UserDottedLine");
-						panel.Attributes.Add("width", "100%");
+						ruler.Attributes.Add("class", "UserDottedLine");
+						ruler.Attributes.Add("width", "100%");
 						
-						retVal.Add(control);
-						retVal.Add(panel2);
-						retVal.Add(dc.Calendar);
+						retVal.Add(label);
 						retVal.Add(panel);
+						retVal.Add(dc.Calendar);
+						retVal.Add(ruler);
 						
 						break;
 
@@ -599,19 +599,19 @@ namespace DalveNex.SharePoint.WebParts
 						lb.DropDown.Attributes.Add("XwpType", "ListBox");
 						lb.DropDown.Attributes.Add("XwpIndex", x.ToString());
             lb.DropDown.Attributes.Add("style", "margin:5px;");
-						control = new Label();
-						control.Text = lb.Label;
+						label = new Label();
+						label.Text = lb.Label;
 
 
+						ruler			= new Panel();
 						panel			= new Panel();
-						panel2			= new Panel();
-						panel.Attributes.Add("class", "UserDottedLine");
-						panel.Attributes.Add("width", "100%");
+						ruler.Attributes.Add("class", "UserDottedLine");
+						ruler.Attributes.Add("width", "100%");
 						
-						retVal.Add(control);
-						retVal.Add(panel2);
-						retVal.Add(lb.DropDown);
+						retVal.Add(label);
 						retVal.Add(panel);
+						retVal.Add(lb.DropDown);
+						retVal.Add(ruler);
 						break;
 
 					default:
