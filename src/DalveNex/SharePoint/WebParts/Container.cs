@@ -187,7 +187,7 @@ namespace DalveNex.SharePoint.WebParts
 		{
 			get
 			{
-				return swfGuid.ToString();
+				return swfGuid;
 			}
 			set
 			{
@@ -200,7 +200,7 @@ namespace DalveNex.SharePoint.WebParts
 		{
 			get
 			{
-				return _cellProviderIsConnected.ToString();
+				return _cellProviderIsConnected;
 			}
 			set
 			{
@@ -491,8 +491,7 @@ namespace DalveNex.SharePoint.WebParts
         protected override void OnPreRender(EventArgs e)
         {
             base.OnPreRender(e);
-            ToolPart[] toolparts = GetToolParts();
-			Tool tool = (Tool)toolparts[2];
+            GetToolParts();
         }
 
         protected override void RenderWebPart(HtmlTextWriter output)

@@ -880,7 +880,6 @@ namespace DalveNex.SharePoint.WebParts
 				// document.
 				doc.XmlResolver = null;
 				doc.LoadXml(xml);
-				XmlNode component = doc.ChildNodes.Item(0);
 				this.swfFileName = (doc.SelectSingleNode("/component/start_filename")).InnerText;
 				this.sizex	= (doc.SelectSingleNode("/component/sizex")).InnerText;
 				this.sizey	= (doc.SelectSingleNode("/component/sizey")).InnerText;
@@ -889,8 +888,7 @@ namespace DalveNex.SharePoint.WebParts
 				double dy = Convert.ToDouble(sizey);
 				// The ratio is height over width. For sizex 400 and sizey 300 it is 0.75. A sizex
 				// of 0 gives a double infinity rather than an exception.
-				double AccurateAspectRatio = dy/dx;
-				swfAspectRatio = AccurateAspectRatio.ToString();
+				swfAspectRatio = (dy/dx).ToString();
 
 				XmlNodeList nl = doc.SelectNodes("/component/property");
 				foreach (XmlNode x in nl)
@@ -1065,7 +1063,7 @@ namespace DalveNex.SharePoint.WebParts
 			// type "chart" and label "Sales". Input with no underscore throws an
 			// IndexOutOfRangeException.
 			string t = NodeUnformatted.Substring(1);
-			FlashVarsSplit = t.Split(Convert.ToChar("_"));
+			FlashVarsSplit = t.Split('_');
 			retVal = "<flashvar type=\"" + FlashVarsSplit[0] + "\" label=\"" + FlashVarsSplit[1] + "\">";
 			return retVal;
 		}	

@@ -151,7 +151,7 @@ namespace DalveNex.SharePoint.WebParts
                 {
                     case 667:
                         //if we found the metadata, store it in the variable and return
-                        m_metadata = (Encoding.ASCII).GetString(data, bufferoffset, (int)dataLength);
+                        m_metadata = Encoding.ASCII.GetString(data, bufferoffset, (int)dataLength);
                         return true;
                     default:
                         bufferoffset += (int)dataLength;

@@ -49,7 +49,6 @@ namespace DalveNex.SharePoint.WebParts
 				wp.XlfParams = fv.FlashVarsSerialize();
 				wp.XmlParams = fv.XmlSerialize();
 			}
-			fv = null;
 		}
 
 		public string FlashObjectGuid = "";
@@ -276,11 +275,8 @@ namespace DalveNex.SharePoint.WebParts
 
 			//load the flashvar controls
 			ArrayList ctls = fv.GenerateControls();
-			// Counter i advances but is never read.
-			int i = this.Controls.Count-1;
 			foreach(WebControl ctl in ctls)
 			{
-				i++;
 				this.Controls.Add(ctl);	
 
 				//manual renering as this control collection is added
