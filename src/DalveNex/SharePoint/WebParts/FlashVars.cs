@@ -18,7 +18,7 @@ namespace DalveNex.SharePoint.WebParts
 	/// </summary>
 	public class FlashVars
 	{
-		#region FlashVarClasses  ##Parretnt Classes This classes directly represent the FlashVariables
+		#region FlashVarClasses: these classes directly represent the Flash variables
 
 		public class TextCell
 		{
